@@ -9,7 +9,7 @@ using UnityEngine;
 
 public static class Program
 {
-	static readonly string[] s_NotTaps = { "Init", "Update", "LateUpdate", "Get", "Set", "Is", "Has", "Show", "Load", "Save", "Awake", "Start", "OnEnable", "OnDisable", "OnDestroy", "Add", "Remove" };
+	static readonly string[] s_NotTaps = { "Init", "Update", "LateUpdate", "Get", "Set", "Is", "Has", "Show", "Load", "Save", "Awake", "Start", "OnEnable", "OnDisable", "OnDestroy", "Add", "Remove", "Open" };
 
 	public static void Main(string[] args)
 	{
@@ -116,7 +116,8 @@ public static class Program
 	public static void Show()
 	{
 		Console.WriteLine("Screen: " + ScreenSystem.GetCurrentScreenID());
-		foreach (GameObject root in Engine.Roots.ToArray()) Print(root, 0);
+		Print(ScreenSystem.Instance.gameObject, 0);
+		Print(GameWorld.Instance.gameObject, 0);
 	}
 
 	static void Print(GameObject go, int depth)
@@ -126,7 +127,7 @@ public static class Program
 		List<string> taps = go.GetComponents<MonoBehaviour>()
 			.SelectMany(b => b.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
 			.Where(m => m.ReturnType == typeof(void) && !m.IsSpecialName && m.GetParameters().Count(p => !p.IsOptional) <= 1
-				&& m.DeclaringType.Assembly == typeof(Gameplay).Assembly && !s_NotTaps.Any(m.Name.StartsWith))
+				&& m.DeclaringType.Assembly == typeof(Gameplay).Assembly && m.DeclaringType != typeof(GameScreen) && !s_NotTaps.Any(m.Name.StartsWith))
 			.Select(m => m.Name).Distinct().ToList();
 		bool printed = texts.Count > 0 || taps.Count > 0;
 		if (printed)

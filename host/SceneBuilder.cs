@@ -27,7 +27,7 @@ public static class SceneBuilder
 		{ "UIElements/Screens/Screen_MoreGames", new[] { typeof(MoreGamesScreen) } },
 		{ "UIElements/BoostConfirmationWindow", new[] { typeof(BoostConfirmationWindow) } },
 		{ "UIElements/BoostInfoWindow", new[] { typeof(BoostInfoWindow) } },
-		{ "UIElements/BuildingButton", new[] { typeof(BuildingButton) } },
+		{ "UIElements/BuildingButton", new[] { typeof(BuildingButton), typeof(UAP_BaseElement) } },
 		{ "UIElements/BuildingInfoWindow", new[] { typeof(BuildingInfoWindow) } },
 		{ "UIElements/BuyLocationWindow", new[] { typeof(BuyLocationWindow) } },
 		{ "UIElements/ConfirmationWindow", new[] { typeof(ConfirmationWindow) } },
@@ -42,23 +42,32 @@ public static class SceneBuilder
 		{ "UIElements/WatchAdWindow", new[] { typeof(WatchAdWindow) } },
 		{ "UIElements/RateAppWindow", new[] { typeof(RateAppWindow) } },
 		{ "UIElements/TutorialWindow", new[] { typeof(TutorialWindow) } },
-		{ "UIElements/HelpArrow", new[] { typeof(HelpArrow) } },
+		{ "UIElements/HelpArrow", new[] { typeof(HelpArrow), typeof(UIWidget) } },
 		{ "UIElements/MarketProductButton", new[] { typeof(MarketProductButton) } },
 		{ "UIElements/QuestButton", new[] { typeof(QuestButton) } },
 		{ "UIElements/UpgradeButton", new[] { typeof(UpgradeButton) } },
 		{ "UIElements/AddBuildingButton", new[] { typeof(AddBuildingButton) } },
 		{ "UIElements/DebugWindow", new[] { typeof(DebugWindow) } },
-		{ "UIElements/BuildingProductButton", new[] { typeof(BuildingProductButton) } },
+		{ "UIElements/BuildingProductButton", new[] { typeof(BuildingProductButton), typeof(UIToggle), typeof(UIButton) } },
+		{ "UIElements/Options/LanguageButton", new[] { typeof(LanguageButton) } },
 		{ "UIElements/QuickBoostButton", new[] { typeof(QuickBoostButton) } },
 		{ "UIElements/ShopButton", new[] { typeof(ShopButton) } },
 		{ "UIElements/UpgradeEntry", new[] { typeof(UpgradeEntry) } },
-		{ "Particles/BuildingUnlockFX", new[] { typeof(ParticleSystem) } },
+		{ "Particles/BuildingUnlockFX", new[] { typeof(RenderQueueModifier) } },
 	};
 
 	// GameObject fields that point at a registered prefab rather than a blank child.
 	static readonly Dictionary<string, string> s_PrefabFields = new Dictionary<string, string>
 	{
 		{ "m_AddBuildingButtonPrefab", "UIElements/AddBuildingButton" },
+	};
+
+	// Components that code fetches with GetComponent from a field's object: field name -> extra component.
+	static readonly Dictionary<string, Type> s_FieldExtras = new Dictionary<string, Type>
+	{
+		{ "m_BuyLocationButton", typeof(UAP_BaseElement) },
+		{ "m_SaleSlider", typeof(UIWidget) },
+		{ "m_SliderThumb", typeof(UIWidget) },
 	};
 
 	static readonly Database.LocationTypes[] s_MapLocations =
@@ -75,7 +84,7 @@ public static class SceneBuilder
 	{
 		Engine.Reset();
 		Application.persistentDataPath = Path.GetFullPath(dataFolder);
-		s_PrefabRoots = new HashSet<Type>(s_Prefabs.Values.Select(types => types[0]));
+		s_PrefabRoots = new HashSet<Type>(s_Prefabs.Values.SelectMany(types => types.Take(1)));
 		foreach (KeyValuePair<string, Type[]> prefab in s_Prefabs)
 		{
 			Type[] types = prefab.Value;
@@ -108,10 +117,10 @@ public static class SceneBuilder
 		LoadGameData(database);
 
 		GameObject gameplay = Child(scene, "Gameplay");
-		gameplay.AddComponent<Gameplay>();
-		gameplay.AddComponent<BoostManagement>();
-		gameplay.AddComponent<DailyPunchCard>();
-		gameplay.AddComponent<AdMobAds>();
+		Gameplay game = gameplay.AddComponent<Gameplay>();
+		game.m_BoostsAndUpgrades = gameplay.AddComponent<BoostManagement>();
+		game.m_DailyPunchCard = gameplay.AddComponent<DailyPunchCard>();
+		game.m_AdMobAds = gameplay.AddComponent<AdMobAds>();
 		Fill(gameplay, 0);
 
 		Child(scene, "SaveGame").AddComponent<SaveGame>();
@@ -179,6 +188,7 @@ public static class SceneBuilder
 	static object Blank(GameObject parent, string fieldName, Type type, int depth)
 	{
 		GameObject child = Child(parent, fieldName.StartsWith("m_") ? fieldName.Substring(2) : fieldName);
+		if (s_FieldExtras.TryGetValue(fieldName, out Type extra)) child.AddComponent(extra);
 		if (type == typeof(GameObject)) return child;
 		if (type == typeof(Transform)) return child.transform;
 		Component component = child.AddComponent(type);

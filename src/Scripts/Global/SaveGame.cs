@@ -334,7 +334,7 @@ public class SaveGame : MonoBehaviour
 
         if (saveGame.m_DebugOutput)
         {
-            Debug.Log("Farm Building Count: " + locationData[(int)Database.LocationTypes.ConstructionSite_Farm].buildingData.Count.ToString("0"));
+            Debug.Log("Farm Building Count: " + locationData[(int)Database.LocationTypes.Farm].buildingData.Count.ToString("0"));
         }
 
         return true;

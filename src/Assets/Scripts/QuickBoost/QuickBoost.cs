@@ -41,7 +41,7 @@ public class QuickBoost : BoostBase
 		
 		if (m_RewardType == RewardType.RecipeCost)
 		{
-			if (m_AffectedProduct != Database.Products.NONE)
+			if (m_AffectedProduct != Database.Products.None)
 				return Database.Instance.GetProductSpriteName(m_AffectedProduct);
 			else
 				return Database.Instance.m_PriceIconName;

@@ -853,7 +853,7 @@ public class Database : MonoBehaviour {
 
         foreach (Quest q in m_Quests)
         {
-            if (q.GetQuestState() == Quest.QuestState.Active || q.GetQuestState() == Quest.QuestState.Done)
+            if (q.GetQuestState() == Quest.QuestState.Default || q.GetQuestState() == Quest.QuestState.Done)
             {                
                   count++;
             }

@@ -611,6 +611,20 @@ public class ScreenSystem : MonoBehaviour
 
     public static void ShowDebugMenu( bool bShow )
     {
+        if ( bShow )
+        {
+            BlurScreen( true );
+
+            Instance.m_DebugWindow = NGUITools.AddChild( Instance.m_OverlayCamera.gameObject, Resources.Load( "UIElements/DebugWindow" ) as GameObject ).GetComponent<DebugWindow>();
+            Instance.m_DebugWindow.Init();
+        }
+        else if ( Instance.m_DebugWindow != null )
+        {
+            BlurScreen( false );
+
+            NGUITools.Destroy( Instance.m_DebugWindow.gameObject );
+            Instance.m_DebugWindow = null;
+        }
     }
     
     public static UIPanel GetPlayableArea()
@@ -765,7 +779,7 @@ public class ScreenSystem : MonoBehaviour
         } 
     }
 
-    public static void ShowConfirmationWindow( string heading, string text, bool showCancelButton, ConfirmationWindow.GenericCallbackFunc onOKCallback, ConfirmationWindow.GenericCallbackFunc onCancelCallback = null )
+    public static void ShowConfirmationWindow( string heading, string text, bool showCancelButton, ConfirmationWindow.GenericCallbackFunc onOKCallback = null, ConfirmationWindow.GenericCallbackFunc onCancelCallback = null )
     {
         BlurScreen( true );
 
@@ -835,7 +849,7 @@ public class ScreenSystem : MonoBehaviour
         }
     }
 
-    public static void ShowBoostInfoWindow( bool bShow, QuickBoostSlot boostSlot )
+    public static void ShowBoostInfoWindow( bool bShow, QuickBoostSlot boostSlot = null )
     {
         if ( bShow )
         {
