@@ -10,6 +10,7 @@ public class GameWorld : MonoBehaviour {
 
 	private LocationButton[]		m_LocationButtons		= null;
 	private GameObject				m_TreasureChestFX		= null;
+	private static bool				sShown					= false;
 
 	void Awake() {
 		Instance = this;
@@ -17,7 +18,7 @@ public class GameWorld : MonoBehaviour {
 	}
 
 	void Update() {
-		bool ready = Gameplay.Instance != null && !Gameplay.Instance.IsInMainMenu() && Gameplay.Instance.IsTreasureChestReady();
+		bool ready = sShown && Gameplay.Instance != null && !Gameplay.Instance.IsInMainMenu() && Gameplay.Instance.IsTreasureChestReady();
 		if( m_TreasureChestButton != null && m_TreasureChestButton.activeSelf != ready ) {
 			m_TreasureChestButton.SetActive(ready);
 		}
@@ -37,15 +38,17 @@ public class GameWorld : MonoBehaviour {
 		return button != null ? button.transform : null;
 	}
 
+	// The map texture stays active while hidden: help arrows are parented to it from other screens.
 	public static void Show(bool show) {
 		if( Instance == null ) {
 			return;
 		}
 
-		NGUITools.SetActive(Instance.gameObject, show);
-
-		if( show ) {
-			foreach( LocationButton button in Instance.m_LocationButtons ) {
+		sShown = show;
+		Instance.m_MapTexture.enabled = show;
+		foreach( LocationButton button in Instance.m_LocationButtons ) {
+			NGUITools.SetActive(button.gameObject, show);
+			if( show ) {
 				button.UpdateLocationState();
 			}
 		}
@@ -92,7 +95,7 @@ public class GameWorld : MonoBehaviour {
 	}
 
 	public void OnTreasureChestClicked() {
-		if( !Gameplay.Instance.IsTreasureChestReady() ) {
+		if( !m_TreasureChestButton.activeSelf ) {
 			return;
 		}
 

@@ -48,13 +48,9 @@ public class BuildingInfoWindow : MonoBehaviour {
 		TipsManagement.Instance.OnBuildingInfoWindowOpened(this, m_LocationType);
 	}
 
-	private bool OwnsProduct(Database.Products product) {
-		return !Database.Instance.ProductNeedsRecipe(product) || Gameplay.Instance.OwnsRecipe(product);
-	}
-
 	// 0 owned, 1 recipe to buy, 2 secret while an ingredient's location is not owned
 	private int GetProductState(Database.Products product) {
-		if( OwnsProduct(product) ) {
+		if( Gameplay.Instance.OwnsRecipe(product) ) {
 			return 0;
 		}
 
@@ -72,7 +68,7 @@ public class BuildingInfoWindow : MonoBehaviour {
 	private void ShowProduct(Database.Products product) {
 		m_ProductNameLabel.text = product == Database.Products.None ? Localization.Get("No_Product_Selected") : Database.Instance.GetProductName(product);
 
-		bool locked = product != Database.Products.None && !OwnsProduct(product);
+		bool locked = product != Database.Products.None && !Gameplay.Instance.OwnsRecipe(product);
 		m_RecipeProduct = locked ? product : Database.Products.None;
 		NGUITools.SetActive(m_RecipePriceLabel.gameObject, locked);
 		if( locked ) {
@@ -83,7 +79,7 @@ public class BuildingInfoWindow : MonoBehaviour {
 	private void OnProductButton(Database.Products product) {
 		ShowProduct(product);
 
-		if( OwnsProduct(product) ) {
+		if( Gameplay.Instance.OwnsRecipe(product) ) {
 			m_Building.SelectProduct(product);
 			TipsManagement.Instance.OnProductSelected(this, m_LocationType, product);
 		}

@@ -13,8 +13,14 @@ public class OptionsMenu : MonoBehaviour
 
 	public void Init()
 	{
-		foreach (LanguageButton.ELanguage language in System.Enum.GetValues(typeof(LanguageButton.ELanguage)))
+		// One button per language the localization file holds (its header: KEY,English,...)
+		string header = (Resources.Load("Localization") as TextAsset).text.Split('\n')[0].Trim();
+		foreach (string name in header.Split(','))
 		{
+			LanguageButton.ELanguage language;
+			if (!System.Enum.TryParse(name, out language))
+			{ continue; }
+
 			GameObject go = NGUITools.AddChild(m_LanguageGrid.gameObject, Resources.Load("UIElements/Options/LanguageButton") as GameObject);
 			go.name = language.ToString();
 			go.GetComponent<LanguageButton>().m_Language = language;
@@ -90,7 +96,10 @@ public class OptionsMenu : MonoBehaviour
 
 	public void OnSaveToCloud()
 	{
-		Gameplay.Instance.SaveGame_Full();
+		if (Gameplay.Instance.IsActivelyPlaying())
+		{
+			Gameplay.Instance.SaveGame_Full();
+		}
 		PlayerOnlineServices.SaveToCloud(SaveGame.saveGame.SaveToExportString(), OnSavedToCloud, ShowError);
 	}
 
