@@ -9,7 +9,7 @@ using UnityEngine;
 
 public static class Program
 {
-	static readonly string[] s_NotTaps = { "Init", "Update", "LateUpdate", "Get", "Set", "Is", "Has", "Show", "Load", "Save", "Awake", "Start", "OnEnable", "OnDisable", "OnDestroy", "Add", "Remove", "Open" };
+	static readonly string[] s_NotTaps = { "Init", "Update", "LateUpdate", "Get", "Set", "Is", "Has", "Show", "Load", "Save", "Awake", "Start", "OnEnable", "OnDisable", "OnDestroy", "Open" };
 
 	public static void Main(string[] args)
 	{

@@ -1,5 +1,5 @@
 // Stand-in for NGUI's Localization: texts by key from Resources/Localization (NGUI's CSV: `KEY,English[,...]`),
-// in the current language; a key without a text comes back as the key itself.
+// in the current language (a text missing there: the first language's); a key without a text comes back as the key itself.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -21,8 +21,9 @@ public static class Localization
 		Load();
 		int column = System.Array.IndexOf(s_Languages, s_Language);
 		string[] row;
-		if (column < 1 || !s_Texts.TryGetValue(key, out row) || column >= row.Length || row[column].Length == 0) return key;
-		return row[column];
+		if (!s_Texts.TryGetValue(key, out row)) return key;
+		if (column < 1 || column >= row.Length || row[column].Length == 0) column = 1;	// no text in this language: the first language's, as NGUI does
+		return column < row.Length && row[column].Length > 0 ? row[column] : key;
 	}
 
 	public static bool Exists(string key)

@@ -63,6 +63,8 @@ public class Gameplay : MonoBehaviour
     void Start()
     {
         m_TotalPlayTime = LoadAndSave.LoadValue(sPlayTimeKey, 0f);
+        GameAudio.EnableMusic(PlayerPrefs.GetInt("Options_Music", 1) == 1);
+        GameAudio.EnableSFX(PlayerPrefs.GetInt("Options_SFX", 1) == 1);
         LoadFromSaveData();
         if (GetAFB())
         {

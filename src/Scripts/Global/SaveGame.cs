@@ -263,10 +263,21 @@ public class SaveGame : MonoBehaviour
             builder[i] = (char) (builder[i] + 1);
         }
 
-        string hashComputed = builder.ToString().GetHashCode().ToString();
+        string hashComputed = GetChecksum(builder.ToString()).ToString();
         builder.AppendFormat("???{0}", hashComputed);
 
         return builder.ToString();
+    }
+
+    // Same on every run (string.GetHashCode is not on .NET), so a cloud save still loads after a restart
+    static int GetChecksum(string text)
+    {
+        int hash = 0;
+        foreach (char c in text)
+        {
+            hash = hash * 31 + c;
+        }
+        return hash;
     }
 
     public bool LoadFromImportString(string saveDataAsString)
@@ -288,7 +299,7 @@ public class SaveGame : MonoBehaviour
         string checkSum = saveDataAsString.Substring(checkSumBegins, saveDataAsString.Length - checkSumBegins);
 
         // Compute a hash code to check against.
-        string hashComputed = dataString.ToString().GetHashCode().ToString();
+        string hashComputed = GetChecksum(dataString.ToString()).ToString();
 
         // If the checksums do not match then abort.
         if ( checkSum.CompareTo( hashComputed ) != 0 )

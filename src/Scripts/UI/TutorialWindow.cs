@@ -33,6 +33,11 @@ public class TutorialWindow : MonoBehaviour {
 	public void Init(ETutorialID id) {
 		m_HeadingLabel.text = Localization.Get(id.ToString() + "_Heading");
 		m_TextLabel.text = Localization.Get(id.ToString() + "_Text");
+
+		// The first tip starts the help arrows: to the Lumberyard on the world map
+		if (id == ETutorialID.Tut_01_WorldMap) {
+			TipsManagement.Instance.ShowHelpArrow(ScreenSystem.ScreenId.MapView, EHelpArrowTargetId.Lumberyard, id);
+		}
 	}
 
 	public void OnClose() {
