@@ -177,6 +177,9 @@ public static class SceneBuilder
 			}
 			Wire(component, "m_FadeOutTween", "GoToNextScreen");
 			Wire(component, "m_ClosingTween", "CloseTweenDone");
+			// The popup's tween plays from the start, as the prefab has it, and removes the popup when it ends.
+			Wire(component, "m_RotationTween", "FadedOut");
+			if (component is ProductPopup popup) popup.m_RotationTween.enabled = true;
 		}
 	}
 

@@ -90,8 +90,6 @@ public class GameWorld : MonoBehaviour {
 			button.UpdateLocationState();
 			button.PlayUnlockFX();
 		}
-
-		TipsManagement.Instance.OnBuyLocation(location);
 	}
 
 	public void OnTreasureChestClicked() {
