@@ -13,7 +13,7 @@ public class MarketTests
 		Game.Play();
 		foreach (string command in new[] { "tap TutorialWindow OnClose", "tap Lumberyard OnBuyLocation", "tap BuyLocationWindow OnBuy",
 			"tap Lumberyard OnEnterLocation", "tap TutorialWindow OnClose", "tap BuildingButton_0 OnBuildingDetails",
-			"tap BuildingProductButton_Logs ProductButtonClicked", "tap BuildingInfoWindow OnOK", "tap BottomMenu OnBack" })
+			"tap BuildingProductButton_Logs ProductButtonClicked", "tap BuildingInfoWindow OnOK", "tap TutorialWindow OnClose", "tap BottomMenu OnBack" })
 		{
 			Game.Do(command);
 		}
