@@ -41,9 +41,11 @@ public static class Program
 		switch (words[0])
 		{
 			case "tap":
+				WaitForInput();
 				Tap(Find(words[1]), words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null);
 				return 1f;
 			case "press":
+				WaitForInput();
 				GameObject pressed = Find(words[1]);
 				UIEventListener.Get(pressed).onPress?.Invoke(pressed, true);
 				return 1f;
@@ -58,6 +60,12 @@ public static class Program
 			default:
 				throw new ArgumentException("unknown command " + words[0]);
 		}
+	}
+
+	/// <summary>While a screen changes, NGUI's UI camera takes no touches: a player's tap waits for it.</summary>
+	static void WaitForInput()
+	{
+		for (int frame = 0; frame < 300 && !ScreenSystem.Instance.m_2DUICamera.enabled; frame++) Engine.Tick(SceneBuilder.FrameTime);
 	}
 
 	/// <summary>An active object by name, path "parent/child", or "name#2" for the second of that name.</summary>
