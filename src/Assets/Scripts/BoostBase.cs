@@ -85,7 +85,8 @@ public class BoostBase : MonoBehaviour
     // Localized "RewardType_<type>" text; XX = signed value, PP = product, SS = location
     public string GetRewardDescription(BoostBase boost)
     {
-        string text = Localization.Get("RewardType_" + boost.m_RewardType);
+        // the Bag of Gold quick boost pays gold over its time; a quest's InstantMoney value raises that gold
+        string text = Localization.Get("RewardType_" + boost.m_RewardType + (boost is QuickBoost && boost.m_RewardType == RewardType.InstantMoney ? "_QuickBoost" : ""));
         text = text.Replace("XX", boost.m_Value.ToString("+0;-0;0"));
         if (text.IndexOf("PP") >= 0)
         {
