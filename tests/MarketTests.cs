@@ -11,6 +11,10 @@ public class MarketTests
 	{
 		Game.Start();
 		Game.Play();
+		if (!QuestById("Sell_Logs00").IsActiveQuest())   // the opening quests are 5 of 6: swap the sell quest in
+		{
+			Database.Instance.RerollQuest(Database.Instance.GetQuests().First(q => q.IsActiveQuest()));
+		}
 		foreach (string command in new[] { "tap TutorialWindow OnClose", "tap Lumberyard OnBuyLocation", "tap BuyLocationWindow OnBuy",
 			"tap Lumberyard OnEnterLocation", "tap TutorialWindow OnClose", "tap BuildingButton_0 OnBuildingDetails",
 			"tap BuildingProductButton_Logs ProductButtonClicked", "tap BuildingInfoWindow OnOK", "tap TutorialWindow OnClose", "tap BottomMenu OnBack" })
