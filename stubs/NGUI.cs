@@ -1,6 +1,6 @@
 // Stand-in for the NGUI UI plug-in: widgets that hold their state (text, sprite, color, size, value), tweens that run
 // for their duration of game time and then call their onFinished delegates, grids/tables that lay out their children,
-// and the NGUITools helpers. No renderer, no input: the host taps buttons through SendMessage.
+// and the NGUITools helpers. No renderer, no input: the host taps buttons by calling their methods.
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -187,16 +187,8 @@ public class UIEventListener : MonoBehaviour
 
 public class EventDelegate
 {
-	public delegate void Callback();
-
-	Callback m_Callback;
 	MonoBehaviour m_Target;
 	string m_MethodName;
-
-	public EventDelegate(Callback callback)
-	{
-		m_Callback = callback;
-	}
 
 	public EventDelegate(MonoBehaviour target, string methodName)
 	{
@@ -206,11 +198,6 @@ public class EventDelegate
 
 	public void Execute()
 	{
-		if (m_Callback != null)
-		{
-			m_Callback();
-			return;
-		}
 		if (m_Target == null) return;
 		for (System.Type t = m_Target.GetType(); t != null; t = t.BaseType)
 		{
@@ -222,11 +209,6 @@ public class EventDelegate
 			}
 		}
 		Debug.LogError("EventDelegate: no method " + m_MethodName + " on " + m_Target.name);
-	}
-
-	public static void Add(List<EventDelegate> list, Callback callback)
-	{
-		Add(list, new EventDelegate(callback));
 	}
 
 	public static void Add(List<EventDelegate> list, EventDelegate del)
@@ -241,8 +223,6 @@ public abstract class UITweener : MonoBehaviour
 	public enum Style
 	{
 		Once,
-		Loop,
-		PingPong,
 	}
 
 	public Style style = Style.Once;
@@ -287,7 +267,6 @@ public abstract class UITweener : MonoBehaviour
 
 public class TweenAlpha : UITweener
 {
-	public float from = 1f;
 	public float to = 1f;
 
 	protected override void OnFinished()
@@ -299,7 +278,6 @@ public class TweenAlpha : UITweener
 
 public class TweenScale : UITweener
 {
-	public Vector3 from = Vector3.one;
 	public Vector3 to = Vector3.one;
 
 	protected override void OnFinished()
@@ -321,7 +299,6 @@ public class TweenPosition : UITweener
 
 public class TweenColor : UITweener
 {
-	public Color from = Color.white;
 	public Color to = Color.white;
 
 	protected override void OnFinished()
@@ -333,7 +310,6 @@ public class TweenColor : UITweener
 
 public class TweenRotation : UITweener
 {
-	public Vector3 from;
 	public Vector3 to;
 
 	protected override void OnFinished()

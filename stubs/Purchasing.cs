@@ -55,7 +55,6 @@ namespace UnityEngine.Purchasing
 
 	public enum PurchaseFailureReason
 	{
-		ProductUnavailable,
 		PaymentDeclined,
 		DuplicateTransaction
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): scene objects, components, the MonoBehaviour lifecycle, coroutines,
+// Stand-in for the Unity engine (UnityEngine): scene objects, components, the MonoBehaviour lifecycle, coroutines (each yield waits a frame),
 // Invoke, messages and the frame loop (Engine.Tick). No renderer: objects hold state only.
 using System;
 using System.Collections;
@@ -54,7 +54,6 @@ namespace UnityEngine
 		internal bool m_IsPrefab;
 		internal Action<GameObject> m_Factory;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -75,7 +74,6 @@ namespace UnityEngine
 			}
 		}
 		public int layer { get; set; }
-		public string tag { get; set; } = "Untagged";
 
 		public void SetActive(bool value)
 		{
@@ -105,22 +103,7 @@ namespace UnityEngine
 			Engine.Walk(this, includeInactive, go => found.AddRange(go.m_Components.OfType<T>()));
 			return found.ToArray();
 		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.m_Parent)
-			{
-				T found = t.gameObject.GetComponent<T>();
-				if (found != null) return found;
-			}
-			return default(T);
-		}
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver on " + name);
-		}
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
@@ -147,17 +130,10 @@ namespace UnityEngine
 		public GameObject gameObject { get { return m_GameObject; } }
 		public Transform transform { get { return m_GameObject.transform; } }
 		public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
-		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_GameObject.SendMessage(methodName, value, options); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_GameObject.BroadcastMessage(methodName, parameter, options); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -177,22 +153,9 @@ namespace UnityEngine
 			set { localPosition = m_Parent == null ? value : value - m_Parent.position; }
 		}
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-		public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
 		public int childCount { get { return m_Children.Count; } }
 		public Transform GetChild(int index) { return m_Children[index]; }
-		public int GetSiblingIndex() { return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this); }
 		public void SetAsLastSibling() { if (m_Parent != null) { m_Parent.m_Children.Remove(this); m_Parent.m_Children.Add(this); } }
-		public void SetAsFirstSibling() { if (m_Parent != null) { m_Parent.m_Children.Remove(this); m_Parent.m_Children.Insert(0, this); } }
-		public Transform Find(string path)
-		{
-			Transform current = this;
-			foreach (string part in path.Split('/'))
-			{
-				current = current.m_Children.FirstOrDefault(c => c.name == part);
-				if (current == null) return null;
-			}
-			return current;
-		}
 		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
@@ -206,9 +169,7 @@ namespace UnityEngine
 			Engine.Refresh(gameObject);
 		}
 		public void LookAt(Vector3 worldPosition) { }
-		public void LookAt(Transform target) { }
 		public Vector3 InverseTransformPoint(Vector3 point) { return point - position; }
-		public Vector3 TransformPoint(Vector3 point) { return point + position; }
 		public IEnumerator GetEnumerator() { return m_Children.ToList().GetEnumerator(); }
 	}
 
@@ -228,9 +189,6 @@ namespace UnityEngine
 		internal bool m_Awoken, m_Started, m_EnableCalled;
 
 		public void Invoke(string methodName, float time) { Engine.s_Invokes.Add(new Engine.PendingInvoke { m_Target = this, m_Method = methodName, m_Time = Time.time + time }); }
-		public void CancelInvoke() { Engine.s_Invokes.RemoveAll(i => i.m_Target == this); }
-		public void CancelInvoke(string methodName) { Engine.s_Invokes.RemoveAll(i => i.m_Target == this && i.m_Method == methodName); }
-		public bool IsInvoking(string methodName) { return Engine.s_Invokes.Any(i => i.m_Target == this && i.m_Method == methodName); }
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartRoutine(this, routine); }
 		public Coroutine StartCoroutine(string methodName, object value = null)
@@ -239,31 +197,18 @@ namespace UnityEngine
 			object[] args = method.GetParameters().Length == 0 ? null : new[] { value };
 			return Engine.StartRoutine(this, (IEnumerator)method.Invoke(this, args));
 		}
-		public void StopCoroutine(string methodName) { Engine.s_Coroutines.RemoveAll(c => c.m_Owner == this && c.m_Name == methodName); }
-		public void StopCoroutine(Coroutine routine) { Engine.s_Coroutines.Remove(routine); }
 		public void StopAllCoroutines() { Engine.s_Coroutines.RemoveAll(c => c.m_Owner == this); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour m_Owner;
-		internal string m_Name;
-		internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
-		internal float m_WaitUntil;
-		internal Coroutine m_WaitFor;
+		internal IEnumerator m_Routine;
 		internal int m_LastFrame = -1;
-		internal bool m_Done;
 	}
 
 	public class YieldInstruction { }
 	public class WaitForFixedUpdate : YieldInstruction { }
-	public class WaitForEndOfFrame : YieldInstruction { }
-	public class WaitForSeconds : YieldInstruction
-	{
-		internal float m_Seconds;
-		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-	}
 
 	/// <summary>The engine loop: what Unity's player does each frame. The host calls Tick once a frame.</summary>
 	public static class Engine
@@ -477,9 +422,7 @@ namespace UnityEngine
 
 		internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine c = new Coroutine { m_Owner = owner, m_Name = routine?.GetType().Name };
-			if (routine == null) { c.m_Done = true; return c; }
-			c.m_Stack.Push(routine);
+			Coroutine c = new Coroutine { m_Owner = owner, m_Routine = routine };
 			s_Coroutines.Add(c);
 			Step(c);
 			return c;
@@ -487,30 +430,13 @@ namespace UnityEngine
 
 		static void Step(Coroutine c)
 		{
-			if (c.m_Done || c.m_LastFrame == Time.frameCount) return;
-			if (!c.m_Owner || !c.m_Owner.gameObject.activeInHierarchy) { Finish(c); return; }
-			if (Time.time < c.m_WaitUntil || (c.m_WaitFor != null && !c.m_WaitFor.m_Done)) return;
+			if (c.m_LastFrame == Time.frameCount) return;
 			c.m_LastFrame = Time.frameCount;
-			c.m_WaitFor = null;
-			while (c.m_Stack.Count > 0)
-			{
-				IEnumerator top = c.m_Stack.Peek();
-				bool more = false;
-				Run(() => more = top.MoveNext());
-				if (!more) { c.m_Stack.Pop(); continue; }
-				object current = top.Current;
-				if (current is IEnumerator nested) { c.m_Stack.Push(nested); continue; }
-				if (current is WaitForSeconds wait) c.m_WaitUntil = Time.time + wait.m_Seconds;
-				if (current is Coroutine other) c.m_WaitFor = other;
-				return;
-			}
-			Finish(c);
+			bool more = false;
+			if (c.m_Owner && c.m_Owner.gameObject.activeInHierarchy) Run(() => more = c.m_Routine.MoveNext());
+			if (!more) s_Coroutines.Remove(c);
 		}
 
-		static void Finish(Coroutine c)
-		{
-			c.m_Done = true;
-			s_Coroutines.Remove(c);
-		}
+
 	}
 }
