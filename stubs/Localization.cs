@@ -1,25 +1,34 @@
 // Stand-in for NGUI's Localization: texts by key from Resources/Localization (NGUI's CSV: `KEY,English[,...]`),
 // in the current language (a text missing there: the first language's); a key without a text comes back as the key itself.
+// The chosen language is kept in PlayerPrefs under "Language"; nothing saved: the first language.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
 public static class Localization
 {
-	static string s_Language = "English";
+	internal static string s_Language;
 	static string[] s_Languages;
 	static Dictionary<string, string[]> s_Texts;
 
 	public static string language
 	{
-		get { return s_Language; }
-		set { s_Language = value; }
+		get
+		{
+			if (s_Language == null)
+			{
+				Load();
+				s_Language = PlayerPrefs.GetString("Language", s_Languages.Length > 1 ? s_Languages[1] : "English");
+			}
+			return s_Language;
+		}
+		set { s_Language = value; PlayerPrefs.SetString("Language", value); }
 	}
 
 	public static string Get(string key)
 	{
 		Load();
-		int column = System.Array.IndexOf(s_Languages, s_Language);
+		int column = System.Array.IndexOf(s_Languages, language);
 		string[] row;
 		if (!s_Texts.TryGetValue(key, out row)) return key;
 		if (column < 1 || column >= row.Length || row[column].Length == 0) column = 1;	// no text in this language: the first language's, as NGUI does

@@ -184,7 +184,9 @@ namespace UnityEngine.Purchasing
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
-			return AddProduct(id, type, new ProductMetadata(string.Empty, string.Empty, string.Empty));
+			// The store knows what it sells: the catalog's price and texts for this id.
+			ProductCatalogItem item = ProductCatalog.LoadDefaultCatalog().products.FirstOrDefault(product => product.id == id);
+			return AddProduct(id, type, item == null ? new ProductMetadata(string.Empty, string.Empty, string.Empty) : new ProductMetadata(item.price, item.title, item.description));
 		}
 
 		internal ConfigurationBuilder AddProduct(string id, ProductType type, ProductMetadata metadata)

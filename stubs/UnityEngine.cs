@@ -281,6 +281,7 @@ namespace UnityEngine
 			Time.frameCount = 0;
 			QuitRequested = false;
 			PlayerPrefs.s_Values = null;
+			Localization.s_Language = null;
 		}
 
 		internal static MethodInfo FindMethod(Type type, string name)

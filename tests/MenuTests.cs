@@ -66,12 +66,19 @@ public class MenuTests
 		Game.Do("tap OptionsMenu OnLoadFromCloud");
 		Assert.Equal("The cloud save could not be read.", Label("ConfirmationWindow/TextLabel"));
 
-		// A restart (statics back to their start values) honours the sound options
-		GameAudio.m_MusicEnabled = GameAudio.m_SFXEnabled = true;
-		Game.Start(folder);
-		Game.Do("tap Screen_MainMenu OnOptions");
-		Assert.Equal("Music: Off", Label("OptionsMenu/MusicLabel"));
-		Assert.Equal("Sound effects: Off", Label("OptionsMenu/SFXLabel"));
+		// A restart (statics back to their start values) honours the sound and language options
+		Game.Do("tap ConfirmationWindow OnOK");
+		try
+		{
+			Game.Do("tap OptionsMenu OnLanguage German");
+			GameAudio.m_MusicEnabled = GameAudio.m_SFXEnabled = true;
+			Game.Start(folder);
+			Game.Do("tap Screen_MainMenu OnOptions");
+			Assert.Equal("Musik: Aus", Label("OptionsMenu/MusicLabel"));
+			Assert.Equal("Soundeffekte: Aus", Label("OptionsMenu/SFXLabel"));
+			Assert.Equal("German", Label("OptionsMenu/LanguageLabel"));
+		}
+		finally { Localization.language = "English"; }
 	}
 
 	[Fact]
