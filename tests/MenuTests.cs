@@ -68,17 +68,13 @@ public class MenuTests
 
 		// A restart (statics back to their start values) honours the sound and language options
 		Game.Do("tap ConfirmationWindow OnOK");
-		try
-		{
-			Game.Do("tap OptionsMenu OnLanguage German");
-			GameAudio.m_MusicEnabled = GameAudio.m_SFXEnabled = true;
-			Game.Start(folder);
-			Game.Do("tap Screen_MainMenu OnOptions");
-			Assert.Equal("Musik: Aus", Label("OptionsMenu/MusicLabel"));
-			Assert.Equal("Soundeffekte: Aus", Label("OptionsMenu/SFXLabel"));
-			Assert.Equal("German", Label("OptionsMenu/LanguageLabel"));
-		}
-		finally { Localization.language = "English"; }
+		Game.Do("tap OptionsMenu OnLanguage German");
+		GameAudio.m_MusicEnabled = GameAudio.m_SFXEnabled = true;
+		Game.Start(folder);
+		Game.Do("tap Screen_MainMenu OnOptions");
+		Assert.Equal("Musik: Aus", Label("OptionsMenu/MusicLabel"));
+		Assert.Equal("Soundeffekte: Aus", Label("OptionsMenu/SFXLabel"));
+		Assert.Equal("German", Label("OptionsMenu/LanguageLabel"));
 	}
 
 	[Fact]
