@@ -49,6 +49,14 @@ public class GooglePlayConnection
 	public static event Action<GooglePlayConnectionResult> ActionConnectionResultReceived;
 	public static event Action ActionPlayerDisconnected;
 
+	// A fresh player start: no one is listening yet.
+	internal static void Reset()
+	{
+		ActionConnectionResultReceived = null;
+		ActionPlayerDisconnected = null;
+		GooglePlayManager.Reset();
+	}
+
 	public static GooglePlayConnection Instance
 	{
 		get
@@ -96,6 +104,11 @@ public class GooglePlayManager
 	public static event Action<GooglePlayResult, string> ActionServerAuthCodeLoaded;
 
 	public GooglePlayerTemplate player { get; internal set; }
+
+	internal static void Reset()
+	{
+		ActionServerAuthCodeLoaded = null;
+	}
 
 	public static GooglePlayManager Instance
 	{

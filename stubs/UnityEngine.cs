@@ -282,6 +282,7 @@ namespace UnityEngine
 			QuitRequested = false;
 			PlayerPrefs.s_Values = null;
 			Localization.s_Language = null;
+			GooglePlayConnection.Reset();
 		}
 
 		internal static MethodInfo FindMethod(Type type, string name)

@@ -116,6 +116,7 @@ public class CastleTests
 		Claim(boosts0);
 		Assert.Equal(Quest.QuestState.Grandfathered, boosts0.GetQuestState());
 		Assert.Equal(2, Play.GetQuickBoostSlotCount());
+		Assert.Equal(2, Boosts.GetComponentsInChildren<QuickBoostSlot>().Length);   // the running slot kept, one added
 		Assert.Equal("Empty", Game.Find<BoostButton>("BoostButtons1").m_TimeLabel.text);
 		Assert.Equal(5, Active().Count);
 		Assert.Equal(5, Game.Find<QuestsScreen>("Screen_Quests").m_AllQuests.size);

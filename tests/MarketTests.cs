@@ -177,6 +177,7 @@ public class MarketTests
 		NewGame();
 		Database db = Database.Instance;
 		Assert.Equal(10u, db.GetProductSalePrice(Database.Products.Logs));
+		Assert.Equal(70u, db.GetProductSalePrice(Database.Products.Ladder));   // already on a step of 5: no step added
 
 		// Punch card level 3: +3 %; 309 rounds up to the next 5, below 50 no rounding step
 		Gameplay.Instance.m_DailyPunchCard.Debug_SetStampLevel(3);

@@ -33,6 +33,11 @@ public class MenuTests
 		Game.Do("tap OptionsMenu OnSaveToCloud");
 		Assert.Equal("Cannot save to cloud, because Google Play/GameCenter are not linked.", Label("ConfirmationWindow/TextLabel"));
 		Game.Do("tap ConfirmationWindow OnOK");
+		PlayerPrefs.SetInt("GAMESERVICES_HasGameServiceLogin", 1);        // linked on this device, not logged in
+		Game.Do("tap OptionsMenu OnSaveToCloud");
+		Assert.Equal("Cannot save to cloud, because we are not logged in.", Label("ConfirmationWindow/TextLabel"));
+		Game.Do("tap ConfirmationWindow OnOK");
+		PlayerPrefs.SetInt("GAMESERVICES_HasGameServiceLogin", 0);
 		Game.Do("tap OptionsMenu OnConnectAccount");
 		Game.Do("tap ConfirmationWindow OnOK");
 		Assert.Equal("Connected as " + SystemInfo.deviceName, Label("OptionsMenu/AccountLabel"));
@@ -41,6 +46,16 @@ public class MenuTests
 		Assert.Equal("Your game has been saved to the cloud.", Label("ConfirmationWindow/TextLabel"));
 		Assert.StartsWith("Last cloud save: ", Label("OptionsMenu/CloudSaveLabel"));
 		AssertNoRawKeys();
+		Game.Do("tap ConfirmationWindow OnOK");
+
+		// Linked again after unlinking: one sign-in, not one more per earlier link
+		Game.Do("tap OptionsMenu OnUnlinkAccount");
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { Game.Do("tap OptionsMenu OnConnectAccount"); }
+		finally { Console.SetOut(console); }
+		Assert.Single(Regex.Matches(log.ToString(), "Server Auth Code from Google received"));
 		Game.Do("tap ConfirmationWindow OnOK");
 		Game.Do("tap OptionsMenu OnClose");
 

@@ -120,6 +120,15 @@ public class PlayTests
 		Assert.NotEmpty(ScreenSystem.Instance.m_OverlayCamera.GetComponentsInChildren<ProductPopup>());
 		SceneBuilder.Run(2f);
 		Assert.Empty(ScreenSystem.Instance.m_OverlayCamera.GetComponentsInChildren<ProductPopup>());
+
+		// A tap while it produces speeds it up with a softer sound; the next production's tap is at full volume again
+		UIPlaySound tap = Game.Find<BuildingButton>("BuildingButton_0").m_TapSound;
+		Game.Do("press BuildingButton_0/ActionButton");
+		Game.Do("press BuildingButton_0/ActionButton");
+		Assert.Equal(0.5f, tap.volume);
+		Game.Do("wait 5");
+		Game.Do("press BuildingButton_0/ActionButton");
+		Assert.Equal(1f, tap.volume);
 	}
 
 	[Fact]

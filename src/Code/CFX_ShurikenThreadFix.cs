@@ -25,6 +25,7 @@ public class CFX_ShurikenThreadFix : MonoBehaviour
 	{
 		// fix for using shurikenthread from InstantiationManager. Thread sensitive bug fix.
 		yield return 0;
+		if (this == null || !isActiveAndEnabled) yield break;
 		foreach(ParticleSystem system in systems)
 		{
 			system.Play(true);

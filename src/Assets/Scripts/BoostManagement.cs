@@ -189,9 +189,13 @@ public class BoostManagement : MonoBehaviour
 
         //Create temporary boost slots for boosts the player is currently using
         //Needs dynamic size in order to not waste performance
-        m_QuickBoostSlots.Clear();
         int slots = Gameplay.Instance.GetQuickBoostSlotCount();
-        for (int i = 0; i < slots; ++i)
+        while (m_QuickBoostSlots.Count > slots)
+        {
+            Destroy(m_QuickBoostSlots[slots].gameObject);
+            m_QuickBoostSlots.RemoveAt(slots);
+        }
+        for (int i = m_QuickBoostSlots.Count; i < slots; ++i)
         {
             CreateQuickBoostSlot(i);
         }

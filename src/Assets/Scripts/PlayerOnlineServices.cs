@@ -395,7 +395,9 @@ public class PlayerOnlineServices : MonoBehaviour
             Debug.Log("[Player Online Services] Trying to log into Google");
         }
 
+        GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
         GooglePlayConnection.ActionConnectionResultReceived += ActionConnectionResultReceived;
+        GooglePlayConnection.ActionPlayerDisconnected -= ActionGoogleDisconnected;
         GooglePlayConnection.ActionPlayerDisconnected += ActionGoogleDisconnected;
 
         GooglePlayConnection.Instance.Connect();  
@@ -428,6 +430,7 @@ public class PlayerOnlineServices : MonoBehaviour
 
             Debug.Log("Attempting to get a server token");
 
+            GooglePlayManager.ActionServerAuthCodeLoaded -= ServerAuthCodeLoaded;
             GooglePlayManager.ActionServerAuthCodeLoaded += ServerAuthCodeLoaded;
             GooglePlayManager.Instance.GetGamesServerAuthCode(m_AppWebID);         
 
@@ -645,6 +648,11 @@ public class PlayerOnlineServices : MonoBehaviour
             return TriggerCloudSaveCallback(false, "Cannot save to cloud, because Google Play/GameCenter are not linked.");
         }
 
+        if (!PlayFabClientAPI.IsClientLoggedIn())
+        {
+            return TriggerCloudSaveCallback(false, "Cannot save to cloud, because we are not logged in.");
+        }
+
         m_MetaData = UnbiasedTime.Instance.Now().ToString();
 
         s_AssembledCloudSaveString = cloudSaveString;
@@ -705,7 +713,7 @@ public class PlayerOnlineServices : MonoBehaviour
                 Debug.Log("[Player Online Services] File String: " + s_AssembledCloudSaveString);
             }
 
-            TriggerCloudSaveCallback(false, error.ErrorDetails.ToString());
+            TriggerCloudSaveCallback(false, error.GenerateErrorReport());
 
             s_AssembledCloudSaveString = String.Empty;
         });

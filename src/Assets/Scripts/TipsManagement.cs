@@ -129,6 +129,7 @@ public class TipsManagement : MonoBehaviour
 
     public void QuickSave()
     {
+        Save(ref SaveGame.saveGame);
         SaveGame.saveGame.tutorialData.Save();
     }
 

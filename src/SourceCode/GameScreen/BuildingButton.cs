@@ -349,6 +349,7 @@ public class BuildingButton : MonoBehaviour
 					m_AutomationSound.Play();
 				}
 
+				m_TapSound.volume = 1f;
 				m_TapSound.Play();
 			}
         }

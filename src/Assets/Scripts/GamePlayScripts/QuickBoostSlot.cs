@@ -152,7 +152,7 @@ public class QuickBoostSlot : MonoBehaviour
 		m_ReceiveMoneyOverTime = data.m;
 		m_AmountOfMoneyRemaining = data.rm;
 
-		if (m_AmountOfMoneyRemaining > 0)
+		if (m_HasQuickBoost || m_AmountOfMoneyRemaining > 0)
 		{
 			if (data.id.Length == 0 || !data.b || Database.Instance.GetQuickBoostByID(m_BoostID) == null)
 			{

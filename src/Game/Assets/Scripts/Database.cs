@@ -998,7 +998,7 @@ public class Database : MonoBehaviour {
         }
         else
         {
-            delta = nearest - delta;
+            delta = (nearest - delta) % nearest;
         }
         
 

@@ -15,14 +15,14 @@ public class DepartmentPriceTable : MonoBehaviour {
     {
         // Pre-calc price delta
         m_BuildingPrices_LastDelta = 0;
-        if (m_BuildingPrices.Count > 2)
+        if (m_BuildingPrices.Count > 1)
         {
             m_BuildingPrices_LastDelta = m_BuildingPrices[m_BuildingPrices.Count - 1] - m_BuildingPrices[m_BuildingPrices.Count - 2];
         }
 
         // Pre-calc price delta
         m_AutomationPrices_LastDelta = 0;
-        if (m_AutomationPrices.Count > 2)
+        if (m_AutomationPrices.Count > 1)
         {
             m_AutomationPrices_LastDelta = m_AutomationPrices[m_AutomationPrices.Count - 1] - m_AutomationPrices[m_AutomationPrices.Count - 2];
         }        

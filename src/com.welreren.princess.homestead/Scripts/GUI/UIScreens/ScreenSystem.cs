@@ -156,6 +156,7 @@ public class ScreenSystem : MonoBehaviour
 		else
 		{
 			DestroyImmediate(gameObject);
+			return;
 		}
 
         m_CurrentScreen = null;
