@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-/// <summary>The castle: quests, quick boosts, ad-free boosts, upgrades and the reset (issue 5), and the rules under them.</summary>
+/// <summary>The castle: quests, quick boosts, ad-free boosts, upgrades and the reset, and the rules under them.</summary>
 public class CastleTests
 {
 	// The quests a new game may pick from: five of them are active, one waits.
@@ -81,7 +81,7 @@ public class CastleTests
 		Game.Do("wait 2");
 	}
 
-	// Job 1: the quest list, Done, claim with its reward, the refill, reroll
+	// the quest list, Done, claim with its reward, the refill, reroll
 	[Fact]
 	public void TheQuestListShowsProgressAndAClaimedRewardAppliesAtOnce()
 	{
@@ -123,7 +123,7 @@ public class CastleTests
 		Assert.False(Shows(boosts0.GetQuestDescription()));
 	}
 
-	// Job 2: a boost runs in its slot, shows, boosts, pays, ends, and can be cancelled
+	// a boost runs in its slot, shows, boosts, pays, ends, and can be cancelled
 	[Fact]
 	public void ABoostRunsInItsSlotForItsDurationAndCanBeCancelled()
 	{
@@ -165,7 +165,7 @@ public class CastleTests
 		Assert.Equal("boost_potion_empty", Game.Find<TopMenu>("TopMenu").m_BoostIndicators[0].spriteName);
 	}
 
-	// Job 3: buying ad-free boosts: declined, restore, then a paying store
+	// buying ad-free boosts: declined, restore, then a paying store
 	[Fact]
 	public void AdFreeBoostsAreDeclinedUnlessTheStorePays()
 	{
@@ -201,7 +201,7 @@ public class CastleTests
 		}
 	}
 
-	// Job 4: the upgrades of the claimed quests, per owned location and in general
+	// the upgrades of the claimed quests, per owned location and in general
 	[Fact]
 	public void UpgradesListTheClaimedRewardsPerOwnedLocationAndInGeneral()
 	{
@@ -227,7 +227,7 @@ public class CastleTests
 		return button.m_EntryTable.GetComponentsInChildren<UpgradeEntry>().Select(e => e.m_EntryName.text + e.m_EntryValues.text).ToList();
 	}
 
-	// Job 5: reset progress from the castle
+	// reset progress from the castle
 	[Fact]
 	public void ResetStartsOverAndKeepsClaimedQuestsGemsAndAdFree()
 	{

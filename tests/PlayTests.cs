@@ -6,7 +6,7 @@ using L = Database.LocationTypes;
 using P = Database.Products;
 using R = BoostBase.RequirementType;
 
-/// <summary>Issue 3 - Play: new game, world map, locations, buildings and production, save and continue.</summary>
+/// <summary>Play: new game, world map, locations, buildings and production, save and continue.</summary>
 public class PlayTests
 {
 	static Gameplay G { get { return Gameplay.Instance; } }
@@ -52,7 +52,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job1_PlayStartsANewGameOnTheWorldMap()
+	public void PlayStartsANewGameOnTheWorldMap()
 	{
 		Game.Start();
 		Game.Play();
@@ -69,7 +69,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job2_BuyLocationsForGoldAndGems_NotAffordableBuysNothing()
+	public void BuyLocationsForGoldAndGems_NotAffordableBuysNothing()
 	{
 		NewGame();
 		Game.Do("tap Lumberyard OnBuyLocation");
@@ -103,7 +103,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job3_TheLumberyardProducesLogsIntoStorage()
+	public void TheLumberyardProducesLogsIntoStorage()
 	{
 		InLumberyard();
 		Assert.Equal(ScreenSystem.ScreenId.Location, ScreenSystem.GetCurrentScreenID());
@@ -132,7 +132,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job4_ACraftedProductNeedsItsRecipeAndConsumesItsIngredients()
+	public void ACraftedProductNeedsItsRecipeAndConsumesItsIngredients()
 	{
 		NewGame();
 		Gameplay.AddGems(25);
@@ -171,7 +171,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job5_AutomatedBuildingsProduceUntilTheirTimeRunsOut_RefreshAll()
+	public void AutomatedBuildingsProduceUntilTheirTimeRunsOut_RefreshAll()
 	{
 		InLumberyard();
 		uint price = Db.GetAutomationPrice(L.Lumberyard);
@@ -207,7 +207,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job6_AddBuildingButtonBuysABuilding_NotEnoughMoneyFeedback()
+	public void AddBuildingButtonBuysABuilding_NotEnoughMoneyFeedback()
 	{
 		InLumberyard();
 		int price = Db.GetBuildingPrice(L.Lumberyard);
@@ -228,7 +228,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job7_TheGameIsSavedAndContinuesAfterARestart_TimeAwayCaughtUp()
+	public void TheGameIsSavedAndContinuesAfterARestart_TimeAwayCaughtUp()
 	{
 		InLumberyard();
 		Choose(0, "Timber", "OnAutomate");
@@ -270,7 +270,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void Job8_TheTreasureChestAppearsAndPaysGold()
+	public void TheTreasureChestAppearsAndPaysGold()
 	{
 		NewGame();
 		GameObject chest = GameWorld.Instance.m_TreasureChestButton;
