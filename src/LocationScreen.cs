@@ -211,8 +211,8 @@ public class LocationScreen : GameScreen {
 	}
 
 	public void RefreshAllButton() {
-		bool doneRefreshing = Gameplay.Instance.HasRefreshAllUnlockedForLocation(m_Location.GetLocationType());
-		if( !doneRefreshing ) {
+		bool refreshAllUnlocked = Gameplay.Instance.HasRefreshAllUnlockedForLocation(m_Location.GetLocationType());
+		if( !refreshAllUnlocked ) {
 			ScreenSystem.ShowRefreshAllInfoWindow(true);
 			return;
 		}

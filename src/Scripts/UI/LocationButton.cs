@@ -19,7 +19,7 @@ public class LocationButton : MonoBehaviour {
 	public GameObject m_StatusIcon;
 
 	public TweenAlpha m_UnlockFadeTween;
-	GameObject newFXm_UnlockFX;
+	GameObject m_UnlockFX;
 
 	/// <summary>
 	/// Queries gameplay if the player already owns this location. Updates this button accordingly.
@@ -118,8 +118,8 @@ public class LocationButton : MonoBehaviour {
 	/// </summary>
 	public void PlayUnlockFX() {
 
-		newFXm_UnlockFX = (GameObject)Instantiate(Resources.Load("Particles/BuildingUnlockFX"), base.gameObject.transform, false) as GameObject;
-		newFXm_UnlockFX.GetComponent<RenderQueueModifier>().m_target = m_LocationTexture;
+		m_UnlockFX = (GameObject)Instantiate(Resources.Load("Particles/BuildingUnlockFX"), gameObject.transform, false);
+		m_UnlockFX.GetComponent<RenderQueueModifier>().m_target = m_LocationTexture;
 			
 		m_UnlockFadeTween.enabled = true;
 		m_UnlockFadeTween.ResetToBeginning();
@@ -128,7 +128,7 @@ public class LocationButton : MonoBehaviour {
 
 	public void OnDisable()
 	{
-		if(newFXm_UnlockFX)
-			Destroy(newFXm_UnlockFX);
+		if(m_UnlockFX)
+			Destroy(m_UnlockFX);
 	}
 }

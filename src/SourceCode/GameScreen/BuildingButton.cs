@@ -244,10 +244,10 @@ public class BuildingButton : MonoBehaviour
 		// Hide timer if not automated
 		if( m_AutomationTimerLabel != null && m_AutomationSprite != null ) 
 		{
-			bool productionErrorWillStopAutomation = ( (m_Building.GetProductionError() == Building.EProductionError.None || m_Building.GetProductionError() == Building.EProductionError.AutomationTimedOut) && !m_Building.IsManual() );
+			bool showAutomationTimer = ( (m_Building.GetProductionError() == Building.EProductionError.None || m_Building.GetProductionError() == Building.EProductionError.AutomationTimedOut) && !m_Building.IsManual() );
 
-			NGUITools.SetActive( m_AutomationTimerLabel.gameObject, productionErrorWillStopAutomation );
-			NGUITools.SetActive( m_AutomationSprite.gameObject, productionErrorWillStopAutomation );
+			NGUITools.SetActive( m_AutomationTimerLabel.gameObject, showAutomationTimer );
+			NGUITools.SetActive( m_AutomationSprite.gameObject, showAutomationTimer );
 		}
 	}
 
@@ -419,7 +419,7 @@ public class BuildingButton : MonoBehaviour
 		if( m_WasProducingLastFrame != currentlyProducing ) 
 		{
 			m_AutomationSpriteRotation.enabled = producing;
-			m_AutomationTimerLabel.color = ( producing ) ? Color.white : (Color)Gameplay.Instance.m_RedColor;
+			m_AutomationTimerLabel.color = ( producing ) ? Color.white : Gameplay.Instance.m_RedColor;
 
 			m_WasProducingLastFrame = currentlyProducing;
 		}

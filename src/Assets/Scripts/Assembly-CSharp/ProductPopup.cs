@@ -13,10 +13,10 @@ public class ProductPopup : MonoBehaviour
 
 	public void Init ( UISprite texture )
 	{
-		UIWidget component = texture.GetComponent<UIWidget>();
-		m_Widget.width = component.width;
-		m_Widget.height = component.height;
-		m_Widget.transform.position = component.transform.position;
+		UIWidget sourceWidget = texture.GetComponent<UIWidget>();
+		m_Widget.width = sourceWidget.width;
+		m_Widget.height = sourceWidget.height;
+		m_Widget.transform.position = sourceWidget.transform.position;
 		m_ProductTexture.spriteName = texture.spriteName;
 		if ( UnityEngine.Random.Range( 0, 2 ) == 1 )
 		{
