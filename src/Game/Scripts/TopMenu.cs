@@ -110,7 +110,7 @@ public class TopMenu : MonoBehaviour
 				{
 					m_BoostIndicators[i].spriteName = m_BoostLocked;
 				}
-				m_BoostIndicators[i].color = new Color(1, 1, 1);
+				m_BoostIndicators[i].color = Color.white;
 				m_BoostColorTweens[i].enabled = false;
 				continue;
 			}
@@ -124,7 +124,7 @@ public class TopMenu : MonoBehaviour
 			
 			if (quickBoostSlot.GetQuickBoost() == null)
 			{
-				m_BoostIndicators[i].color = new Color(1, 1, 1);
+				m_BoostIndicators[i].color = Color.white;
 				if (m_BoostIndicators[i].spriteName != m_BoostAvailable)
 				{
 					m_BoostParticles[i].Stop();
@@ -134,7 +134,7 @@ public class TopMenu : MonoBehaviour
 			}
 			else
 			{
-				m_BoostIndicators[i].color = new Color(1, 1, 1);
+				m_BoostIndicators[i].color = Color.white;
 
 				if (m_BoostIndicators[i].spriteName != m_BoostActive)
 				{
