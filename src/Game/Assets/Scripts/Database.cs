@@ -590,7 +590,7 @@ public class Database : MonoBehaviour {
             int completedCount = 0;
             int.TryParse(completedHigh,
                 System.Globalization.NumberStyles.AllowHexSpecifier | System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite,
-                (System.Globalization.CultureInfo)null,
+                null,
                 out completedCount);
 
             // Find quest that relates to this short ID by finding
@@ -632,11 +632,11 @@ public class Database : MonoBehaviour {
 
             string shortID = "" + loadString[0];
 
-            string completedHigh = "" + loadString[1];
+            string questIndexHex = "" + loadString[1];
             int questIndex = 0;
-            int.TryParse(completedHigh,
+            int.TryParse(questIndexHex,
                 System.Globalization.NumberStyles.AllowHexSpecifier | System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite,
-                (System.Globalization.CultureInfo)null,
+                null,
                 out questIndex);
 
             string groupID = Instance.GetQuestGroupIDFromShortID(shortID);
@@ -892,9 +892,7 @@ public class Database : MonoBehaviour {
         int flatBoost = Gameplay.Instance.m_BoostsAndUpgrades.GetFlatModifier(BoostBase.RewardType.AutomationDuration, Products.None);
 
         // Base duration is 600s (10min) + boost
-        float instantDuration = 600.0f + (flatBoost * 60.0f) + 0.5f;
-
-        return instantDuration;
+        return 600.0f + (flatBoost * 60.0f) + 0.5f;
     }
 
     public static string GetLocationDescription(LocationTypes location)

@@ -104,8 +104,7 @@ public class BoostConfirmationWindow : MonoBehaviour
         //Call this window's init
         m_BoostID = boost.GetID();
         Gameplay.m_NextBoostID = (string)boost.GetID().Clone();
-        int son = (int)((float)ScreenSystem.GetUIRoot().activeHeight / 1.45f);
-        m_MainContainer.height = son;
+        m_MainContainer.height = (int)(ScreenSystem.GetUIRoot().activeHeight / 1.45f);
 
         //Move an empty container to the center, so tween goes to middle in Y.
         Vector3 v = m_MainContainer.transform.position;
@@ -273,8 +272,7 @@ public class BoostConfirmationWindow : MonoBehaviour
         if (AdMobAds.IsAdAvailable())
         {
 	        // Show the AdMob ad
-	        AdMobAds.VideoAdFinishedCallback callback = new AdMobAds.VideoAdFinishedCallback(HandleShowResult);
-	        Gameplay.Instance.m_AdMobAds.ShowVideo(callback);
+	        Gameplay.Instance.m_AdMobAds.ShowVideo(new AdMobAds.VideoAdFinishedCallback(HandleShowResult));
         m_ShowingAd = true;
         m_IsWatchingBoost = true;
       }
