@@ -64,9 +64,9 @@ public class AssetGPULoader : MonoBehaviour
 	{
 		if(m_PreloadObjects.Count > 0)
 		{
-			foreach ( GameObject once in m_PreloadObjects )
+			foreach ( GameObject prefab in m_PreloadObjects )
 			{
-				PreloadPrefab( once );
+				PreloadPrefab( prefab );
 			}
 			m_PreloadObjects.Clear();
 		}
@@ -75,7 +75,7 @@ public class AssetGPULoader : MonoBehaviour
     void PreloadPrefab(GameObject obj)
     {
 		// Render once and destroy it later!
-        GameObject tempInstance	= GameObject.Instantiate(obj) as GameObject;
+        GameObject tempInstance	= GameObject.Instantiate(obj);
 		tempInstance.transform.SetParent(this.transform);
 		
 		MonoBehaviour[] comps 	= tempInstance.GetComponents<MonoBehaviour>();

@@ -70,7 +70,7 @@ public class BoostManagement : MonoBehaviour
 
     private class SPreCalculatedModifiers
     {
-        private List<SModifier> m_RewardType = new List<SModifier>();
+        private List<SModifier> m_Modifiers = new List<SModifier>();
         public SPreCalculatedModifiers()
         {
         
@@ -82,20 +82,20 @@ public class BoostManagement : MonoBehaviour
             {
                 product = Database.Products.None;
             }
-            if (m_RewardType[(int)rewardType] == null)
+            if (m_Modifiers[(int)rewardType] == null)
             {
-                m_RewardType[(int)rewardType] = new SModifier();
+                m_Modifiers[(int)rewardType] = new SModifier();
             }
-            m_RewardType[(int)rewardType].AddFlatModifier(product, value);
+            m_Modifiers[(int)rewardType].AddFlatModifier(product, value);
         }
 
         private void AddPercentageModifier(BoostBase.RewardType rewardType, Database.LocationTypes location, int value)
         {
-            if(m_RewardType[(int)rewardType] == null)
+            if(m_Modifiers[(int)rewardType] == null)
             {
-                m_RewardType[(int)rewardType] = new SModifier();
+                m_Modifiers[(int)rewardType] = new SModifier();
             }
-            m_RewardType[(int)rewardType].AddPercentageModifier(location, value);
+            m_Modifiers[(int)rewardType].AddPercentageModifier(location, value);
         }
 
         public void AddModifier(BoostBase boost)
@@ -117,26 +117,26 @@ public class BoostManagement : MonoBehaviour
 
         public int GetFlatModifier(BoostBase.RewardType rewardType, Database.Products product)
         {
-            if (m_RewardType[(int)rewardType] == null)
+            if (m_Modifiers[(int)rewardType] == null)
                 return 0;
 
-            return m_RewardType[(int)rewardType].GetFlatModifier(product);
+            return m_Modifiers[(int)rewardType].GetFlatModifier(product);
         }
 
         public float GetPercentageModifier(BoostBase.RewardType rewardType, Database.LocationTypes department)
         {
-            if (m_RewardType[(int)rewardType] == null)
+            if (m_Modifiers[(int)rewardType] == null)
                 return 1.0f;
 
-            return m_RewardType[(int)rewardType].GetPercentageModifier(department);
+            return m_Modifiers[(int)rewardType].GetPercentageModifier(department);
         }
 
         public void ClearAllModifiers()
         {
-            m_RewardType.Clear();
+            m_Modifiers.Clear();
             for (int i = 0; i < BoostBase.sRewardTypeCounts; i++)
             {
-                m_RewardType.Add(null);
+                m_Modifiers.Add(null);
             }
         }
     }

@@ -92,8 +92,8 @@ public class QuestsScreen : GameScreen
 
             if (quest.GetQuestState() == Quest.QuestState.Grandfathered || quest.GetQuestState() == Quest.QuestState.Inactive) { continue; }
 
-            GameObject gameObject = NGUITools.AddChild(m_QuestGrid.gameObject, Resources.Load("UIElements/QuestButton") as GameObject);
-            QuestButton button = gameObject.GetComponent<QuestButton>();
+            GameObject questObject = NGUITools.AddChild(m_QuestGrid.gameObject, Resources.Load("UIElements/QuestButton") as GameObject);
+            QuestButton button = questObject.GetComponent<QuestButton>();
             button.Init(quest);
             button.m_Container.width = (int)m_QuestScrollView.panel.width;
             button.m_Container.leftAnchor.target = m_QuestScrollView.panel.transform;
