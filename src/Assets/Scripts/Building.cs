@@ -63,8 +63,7 @@ public class Building : MonoBehaviour
     {
         if (m_Manual)
         {
-            bool interactable = (m_ActionTimer < 0.0f) && (m_Product != Database.Products.None);
-            m_Interactable = interactable;
+            m_Interactable = (m_ActionTimer < 0.0f) && (m_Product != Database.Products.None);
         }
     }
 
@@ -141,8 +140,7 @@ public class Building : MonoBehaviour
 
     public bool HasIngredients()
     {
-        var ingredients = Gameplay.Instance.HasIngredientsFroProductInStorage(m_Product);
-        return ingredients;
+        return Gameplay.Instance.HasIngredientsFroProductInStorage(m_Product);
     }
 
     private bool SpeedUpProduction()
@@ -268,15 +266,15 @@ public class Building : MonoBehaviour
 
         LoadAndSave.SaveValue(savePrefix + "IsManual", manual == true ? 1 : 0);
 
-        string savePoint = Gameplay.RemoveSubstring(0, 1, ref buildingData);
-        Database.Products product = Gameplay.GetProductFromCloudSaveID(savePoint[0]);
+        string productID = Gameplay.RemoveSubstring(0, 1, ref buildingData);
+        Database.Products product = Gameplay.GetProductFromCloudSaveID(productID[0]);
         LoadAndSave.SaveValue(savePrefix + "Product", product.ToString());
 
 
         if (Gameplay.m_Debug_CloudSave)
         {
             Debug.Log("[Cloud Save] Saving manual " + manual
-                + " and product " + product.ToString() + " (" + savePoint + ") for slot "
+                + " and product " + product.ToString() + " (" + productID + ") for slot "
                 + index + " remaining string: " + buildingData);
         }
         return manual == true ? 0 : 1;
@@ -420,8 +418,7 @@ public class Building : MonoBehaviour
             SpeedUpProduction();
         }
 
-        bool production = GetProductionError() == EProductionError.None;
-        return production;
+        return GetProductionError() == EProductionError.None;
     }
 
     //Select a new product and reset timer and progress value

@@ -102,7 +102,7 @@ public class ExtendStorageWindow : MonoBehaviour {
 		m_PlayUpgradeAnim = true;
 		m_CountUpTween.enabled = true;
 
-		GameObject particleEffect = (GameObject)Instantiate(m_UpgradeFX.gameObject);
+		GameObject particleEffect = Instantiate(m_UpgradeFX.gameObject);
 		particleEffect.transform.SetParent(m_UpgradeFX.gameObject.transform.parent);
 		particleEffect.gameObject.SetActive(true);
 	}

@@ -18,8 +18,7 @@ public class BuildingButtonPool : MonoBehaviour
     {
         Instance = this;
 
-        GameObject prefabGO = Resources.Load( "UIElements/BuildingButton" ) as GameObject;
-        m_BuildingButtonPrefab = prefabGO;
+        m_BuildingButtonPrefab = Resources.Load( "UIElements/BuildingButton" ) as GameObject;
     }
 
     private void InitButtonPool()
