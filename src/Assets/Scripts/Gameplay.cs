@@ -23,7 +23,7 @@ public class Gameplay : MonoBehaviour
     private const float sAdOfferInterval = 180f;
     private const float sAdOfferDuration = 60f;
     private const int sStoragePricePerUnit = 5;
-    private const uint sBagOfGoldValue = 200;
+    public const uint sBagOfGoldValue = 200;
     private const float sCatchUpStep = 0.9973f;    // not a whole second: Building only delivers when its timer goes below 0
     private const int sCatchUpStepsPerFrame = 600;
     private const float sMaxCatchUpSeconds = 4 * 3600f;

@@ -89,7 +89,7 @@ public class UpgradesScreen : GameScreen
 			}
 
 			// The list of upgrade infos to put into the element.
-			System.Collections.Generic.List<SUpgrade> listUpgrades = new System.Collections.Generic.List<SUpgrade>();
+			List<SUpgrade> listUpgrades = new List<SUpgrade>();
 
 			if (eLoc == Database.LocationTypes.None)
 			{
@@ -214,11 +214,11 @@ public class UpgradesScreen : GameScreen
 					upgrGold.m_Name = Localization.Get("BagOfGold_Value") + ": ";
 					upgrGold.m_SpriteName = Database.Instance.m_PriceIconName;
 					uint bagOfGoldValue = Gameplay.Instance.GetBagOfGoldBoostValue();
-					if (bagOfGoldValue > 200)
+					if (bagOfGoldValue > Gameplay.sBagOfGoldValue)
 					{
 						bHasUpgrade = true;
 						upgrGold.m_Text += markupStart;
-						float percentage = 100.0f * (((float) bagOfGoldValue) - 200.0f) / 200.0f;
+						float percentage = 100.0f * (((float) bagOfGoldValue) - Gameplay.sBagOfGoldValue) / Gameplay.sBagOfGoldValue;
 						int percentageRounded = Mathf.RoundToInt(percentage);
 						upgrGold.m_Text += Gameplay.FormatMoneyString(bagOfGoldValue, false)
 							+ " (+" + percentageRounded.ToString("0") + "%)";
