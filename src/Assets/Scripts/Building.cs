@@ -140,7 +140,7 @@ public class Building : MonoBehaviour
 
     public bool HasIngredients()
     {
-        return Gameplay.Instance.HasIngredientsFroProductInStorage(m_Product);
+        return Gameplay.Instance.HasIngredientsForProductInStorage(m_Product);
     }
 
     private bool SpeedUpProduction()

@@ -437,7 +437,7 @@ public class Gameplay : MonoBehaviour
         TipsManagement.Instance.SoldProduct(product);
     }
 
-    public bool HasIngredientsFroProductInStorage(Database.Products product)
+    public bool HasIngredientsForProductInStorage(Database.Products product)
     {
         if (!OwnsRecipe(product))
         {
